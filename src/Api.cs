@@ -92,6 +92,42 @@ public struct GTDATA
     }
 }
 
+/// <summary>
+/// Print settings handed to the native side by value, with the same packing and string rules as
+/// GTDATA. byPlatenSize: 0 14x16, 1 10x12, 2 7x8, 3 16x18 inches. byResolution: 0 600 dpi, else
+/// 1200. byInk: 0 one layer, else an alpha layer and a colour layer. byTransLayer: 0 one layer,
+/// 1 the alpha layer, 2 the colour layer over the alpha layer in szTransFile.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Pack=1)]
+[Serializable()]
+public struct GTOPTION
+{
+    public byte byPlatenSize;
+    public byte byResolution;
+    public byte byInk;
+    public byte byTransLayer;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = GTDATA.JobNameLen)]
+    public string szJobName;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = GTDATA.JobCommentLen)]
+    public string szJobComment;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = GTDATA.FileNameLen)]
+    public string szFileName;
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = GTDATA.FileNameLen)]
+    public string szTransFile;
+
+    public GTOPTION(int dummy)
+    {
+        byPlatenSize = 0;
+        byResolution = 0;
+        byInk = 0;
+        byTransLayer = 0;
+        szJobName = 
+        szJobComment = String.Empty;
+        szFileName = 
+        szTransFile = String.Empty;
+    }
+}
+
 class GTApi
 {
     public delegate bool EnumDelegate(
