@@ -147,9 +147,10 @@ static int write_job(const char *path, int folder, const JOBHEAD *head, const ui
     int i = 1;
     FILE *fp;
 
-    snprintf(file, sizeof file, "%s", path);
-    while (folder && (snprintf(file, sizeof file, "%s/%d.arp", path, i++), access(file, F_OK) == 0))
-        ;
+    if (!folder)
+        snprintf(file, sizeof file, "%s", path);
+    else
+        do snprintf(file, sizeof file, "%s/%d.arp", path, i++); while (access(file, F_OK) == 0);
     fp = fopen(file, "wb");
     if (!fp) return GT3_WRITE;
     if (fwrite(head, sizeof *head, 1, fp) != 1 || fwrite(pixels, 1, n, fp) != n) {
