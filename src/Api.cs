@@ -246,12 +246,17 @@ class GTApi
 
             BitmapData bmData = img.LockBits(rect, ImageLockMode.ReadOnly, img.PixelFormat);
             // Wrapping the locked pixels as Format32bppArgb keeps the alpha bytes that
-            // Image.FromHbitmap does not treat as alpha.
-            bitmap = new Bitmap(
+            // Image.FromHbitmap does not treat as alpha. The clone owns its pixels, so it
+            // outlives img.
+            using (Bitmap wrapped = new Bitmap(
                 bmData.Width, bmData.Height, bmData.Stride,
                 PixelFormat.Format32bppArgb,
-                bmData.Scan0);
+                bmData.Scan0))
+            {
+                bitmap = wrapped.Clone(rect, PixelFormat.Format32bppArgb);
+            }
             img.UnlockBits(bmData);
+            img.Dispose();
 
             // Image.FromHbitmap made its own copy, so the native handle can be freed here.
             DeleteObject( hBitmap );

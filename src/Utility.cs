@@ -26,9 +26,10 @@ class Utility
         try
         {
             XmlSerializer serializer = new XmlSerializer(typeof(TYPE));
-            StreamReader sr = new StreamReader(file, new UTF8Encoding(false));
-            value = (TYPE)serializer.Deserialize(XmlReader.Create(sr, SafeSettings()));
-            sr.Close();
+            using (StreamReader sr = new StreamReader(file, new UTF8Encoding(false)))
+            {
+                value = (TYPE)serializer.Deserialize(XmlReader.Create(sr, SafeSettings()));
+            }
         }
         catch
         {
@@ -44,9 +45,10 @@ class Utility
         try
         {
             XmlSerializer serializer = new XmlSerializer(typeof(TYPE));
-            StreamReader sr = new StreamReader(file, new UTF8Encoding(false));
-            value = (TYPE)serializer.Deserialize(XmlReader.Create(sr, SafeSettings()));
-            sr.Close();
+            using (StreamReader sr = new StreamReader(file, new UTF8Encoding(false)))
+            {
+                value = (TYPE)serializer.Deserialize(XmlReader.Create(sr, SafeSettings()));
+            }
             res = true;
         }
         catch
@@ -63,9 +65,10 @@ class Utility
         try
         {
             XmlSerializer serializer = new XmlSerializer(typeof(TYPE));
-            StreamWriter sw = new StreamWriter(file, false, new UTF8Encoding(false));
-            serializer.Serialize(sw, value);
-            sw.Close();
+            using (StreamWriter sw = new StreamWriter(file, false, new UTF8Encoding(false)))
+            {
+                serializer.Serialize(sw, value);
+            }
             res = true;
         }
         catch

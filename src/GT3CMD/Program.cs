@@ -395,6 +395,7 @@ namespace GT3CMD
                 ret = PrintImage(szPrinter, Option, rcImage, BitmapAlpha(bmpImage));
                 if (ret < 0)
                 {
+                    File.Delete(szFileName);
                     return ret;
                 }
                 //カラー画像重ね合わせ層
@@ -519,7 +520,7 @@ namespace GT3CMD
             switch (Option.byPlatenSize)
             {
                 // Platen sizes are whole inches per byPlatenSize code. An unknown code leaves the
-                // size at 0 × 0, so nothing is sent.
+                // size at 0 × 0, so the printer is closed with nothing sent.
                 case 0:
                     sizePlaten = new Size(14, 16);
                     break;
@@ -547,6 +548,7 @@ namespace GT3CMD
             IntPtr hDevice = IntPtr.Zero;
             ret = GTApi.OpenPrinter(ref hDevice, szPrinter, Option);
             if (ret < 0) return ret;
+            if (sizePlaten.IsEmpty) return GTApi.ClosePrinter(hDevice);
 
 
             //反復初期化

@@ -102,6 +102,28 @@ public class ProgramTests
             Assert.Equal(Color.White.ToArgb(), preview.GetPixel(140, 310).ToArgb());
             Assert.Equal(0, preview.GetPixel(160, 290).A);
         }
+
+        // The preview that ExtractData hands back keeps its pixels after the image it was read
+        // from is collected and its memory taken again.
+        object[] extract = { "job.arp", new GTDATA(0), null };
+        typeof(ArgPaser).Assembly.GetType("GTApi").GetMethod("ExtractData").Invoke(null, extract);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        using (Bitmap reuse = new Bitmap(1050, 1200))
+        using (Graphics g = Graphics.FromImage(reuse))
+        {
+            g.Clear(Color.Blue);
+        }
+        Assert.Equal(Color.Red.ToArgb(), ((Bitmap)extract[2]).GetPixel(160, 310).ToArgb());
+    }
+
+    [Fact]
+    public void MalformedOptionsFileReturns3201AndIsReleased()
+    {
+        File.WriteAllText("bad.xml", "<GTOPTION>");
+        Assert.Equal(-3201, Run("print -X bad.xml -I design.png -A job.arp -L 00000000 -R 1000"));
+        // Mono refuses to write a file that is still open for reading.
+        File.WriteAllText("bad.xml", "<GTOPTION/>");
     }
 
     [Fact]
