@@ -229,9 +229,7 @@ namespace GT3CMD
 
             //ジョブコメント
             if (!paser.IsNull("C")){
-                String comment = paser.StringValue("C");
-                String commentAfter = cutStringLength(comment, 30);
-                Option.szJobComment = commentAfter;
+                Option.szJobComment = cutStringLength(paser.StringValue("C"), 30);
             }
 
             //印刷処理
@@ -369,17 +367,17 @@ namespace GT3CMD
                 //パラメータ
                 byte byTransLayer = Option.byTransLayer;
                 //カラー画像一層
-                Option.byTransLayer = (byte)0;
+                Option.byTransLayer = 0;
                 ret = PrintImage(szPrinter, Option, rcImage, BitmapBGR(bmpImage, bWhite));
                 //パラメータを戻す
                 Option.byTransLayer = byTransLayer;
             }
-            else if (Option.byInk == (byte)0)
+            else if (Option.byInk == 0)
             {
                 //パラメータ
                 byte byTransLayer = Option.byTransLayer;
                 //カラー画像一層
-                Option.byTransLayer = (byte)0;
+                Option.byTransLayer = 0;
                 ret = PrintImage(szPrinter, Option, rcImage, BitmapBGRA(bmpImage, bWhite));
                 //パラメータを戻す
                 Option.byTransLayer = byTransLayer;
@@ -390,7 +388,7 @@ namespace GT3CMD
                 string szFileName = Path.GetTempFileName();
                 string szTransFile = Option.szFileName;
                 //アルファ層
-                Option.byTransLayer = (byte)1;
+                Option.byTransLayer = 1;
                 Option.szFileName = szFileName;
                 ret = PrintImage(szPrinter, Option, rcImage, BitmapAlpha(bmpImage));
                 if (ret < 0)
@@ -399,12 +397,12 @@ namespace GT3CMD
                     return ret;
                 }
                 //カラー画像重ね合わせ層
-                Option.byTransLayer = (byte)2;
+                Option.byTransLayer = 2;
                 Option.szTransFile = szFileName;
                 Option.szFileName = szTransFile;
                 ret = PrintImage(szPrinter, Option, rcImage, BitmapBGR(bmpImage, bWhite));
                 //パラメータを戻す
-                Option.byTransLayer = (byte)1;
+                Option.byTransLayer = 1;
                 Option.szTransFile = "";
                 File.Delete(szFileName);
             }
