@@ -137,7 +137,7 @@ class GTApi
     static extern int _CheckStatus();
     //-プリンタ関連----------------------------------------------------
     [DllImport("GT3Api.dll", EntryPoint = "GT3EnumFonts")]
-    public static extern int EnumFonts(EnumDelegate EnumPrinterProc);
+    public static extern int EnumFonts(EnumDelegate EnumFontProc);
     [DllImport("GT3Api.dll", EntryPoint = "GT3EnumPrinters")]
     public static extern int EnumPrinters(EnumDelegate EnumPrinterProc );
     [DllImport("GT3Api.dll", EntryPoint = "GT3ConfigOption")]

@@ -142,16 +142,16 @@ public class ArgPaser
     /// </summary>
     public string StringValue(string param, int size)
     {
-        string strUTF8 = StringValue(param);
-        string strSJIS = string.Empty;
-        for (int i = strUTF8.Length; i > 0; i--)
+        string strValue = StringValue(param);
+        string strPrefix = string.Empty;
+        for (int i = strValue.Length; i > 0; i--)
         {
-            strSJIS = strUTF8.Substring(0, i);
-            if( Encoding.UTF8.GetByteCount(strSJIS) <= size )
+            strPrefix = strValue.Substring(0, i);
+            if( Encoding.UTF8.GetByteCount(strPrefix) <= size )
                 break;
         }
 
-        return strSJIS;
+        return strPrefix;
     }
     public string StringValue(string param)
     {

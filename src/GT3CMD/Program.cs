@@ -14,11 +14,11 @@ namespace GT3CMD
         static int Main(string[] args)
         {
             //ArgPaserの定義
-            ArgPaser paster = new ArgPaser(new string[] {
+            ArgPaser paser = new ArgPaser(new string[] {
 			"-","X","I","A","P","L","S","R","W","C"
 			});
             //パラメータチェック
-            int ret = paster.Parse(args);
+            int ret = paser.Parse(args);
             // Parse errors are shifted into the -3000 range so they do not collide with the mode
             // check codes (-3001 and below) and other codes.
             if (ret < 0)
@@ -26,9 +26,9 @@ namespace GT3CMD
                 ret -= 3000;
             }
             //パラメータの動作モードチェックし対象モードに合わなければエラー
-            if (ret >= 0) ret = CheckParam(paster);
+            if (ret >= 0) ret = CheckParam(paser);
             //パラメータ内容を確認しエラーがあったら戻る
-            if (ret >= 0) ret = Execute(paster);
+            if (ret >= 0) ret = Execute(paser);
             //0以下の場合はエラーコードが入っているか、印刷完了通知コードが入っている
             return ret;
         }
